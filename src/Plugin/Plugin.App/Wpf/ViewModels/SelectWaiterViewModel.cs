@@ -55,6 +55,25 @@ namespace Plugin.App.Wpf.ViewModels
         public ReactiveCommand<Unit, Unit> CloseCommand { get; set; }
         private ReactiveCommand<Unit, Unit> _loadCommand { get; set; }
 
+        public SelectWaiterViewModel(ILogger logger, IScreen screen, IUserService userService,
+            Resto.Front.Api.Data.Security.ICredentials credentials,
+            IOrder order, IOrderRootItem item, IOperationService operationService)
+        {
+            HostScreen = screen;
+            _disposable = new CompositeDisposable();
+            _logger = logger;
+            _userService = userService;
+            _credentials = credentials;
+            _order = order;
+            _item = item;
+            _operationService = operationService;
+
+            _loadCommand = ReactiveCommand.CreateFromObservable(Load).DisposeWith(_disposable);
+            _disposable.Add(_loadCommand.ThrownExceptions.Subscribe(ExceptionLogging));
+
+            _loadCommand.Execute().Subscribe();
+        }
+
         private IObservable<Unit> Load()
         {
             return Observable.StartAsync(async () =>
