@@ -34,19 +34,12 @@ namespace Plugin.Tests
         {
             using (var restaurant = new Restaurant("<CategoryList><string>BAR</string></CategoryList>"))
             {
-                var front = restaurant.Front;
-                var order = front.OpenNewOrder();
-                var latte = front.AddItem(order, "Latte");
-                var borscht = front.AddItem(order, "Borscht");
-                Restaurant.Settle();
-                front.ChangeItemWaiter(order, latte, restaurant.Boris);
-                front.ChangeItemWaiter(order, borscht, restaurant.Boris);
-                Restaurant.Settle();
+                var (_, latte, borscht) = restaurant.GiveNewItemsToBoris();
 
                 Assert.Equal("Anna", latte.Waiter.Name);
                 Assert.Equal("Boris", borscht.Waiter.Name);
                 // The waiter dialog was opened for the latte alone; it can't open here, and ViewService logs that.
-                Assert.Single(front.LogLines, l => l.StartsWith("WARN") && l.Contains("PresentationFramework"));
+                Assert.Single(restaurant.Front.LogLines, l => l.StartsWith("WARN") && l.Contains("PresentationFramework"));
             }
         }
 
@@ -55,17 +48,12 @@ namespace Plugin.Tests
         {
             using (var restaurant = new Restaurant())
             {
-                var front = restaurant.Front;
-                var order = front.OpenNewOrder();
-                var borscht = front.AddItem(order, "Borscht");
-                Restaurant.Settle();
-                front.ChangeItemWaiter(order, borscht, restaurant.Boris);
-                Restaurant.Settle();
-                front.PrintServiceCheque(order);
-                front.PayAndClose(order);
+                var (order, _, borscht) = restaurant.GiveNewItemsToBoris();
+                restaurant.Front.PrintServiceCheque(order);
+                restaurant.Front.PayAndClose(order);
 
                 Assert.Equal("Anna", borscht.Waiter.Name);
-                Assert.DoesNotContain(front.LogLines, l => l.Contains("print order"));
+                Assert.DoesNotContain(restaurant.Front.LogLines, l => l.Contains("print order"));
             }
         }
 
@@ -134,14 +122,7 @@ namespace Plugin.Tests
                 container.Resolve<BaseConfigurationService<PluginConfiguration>>().Save(new PluginConfiguration { CategoryList = new List<string> { "Kitchen" } });
                 Assert.Contains("<string>Kitchen</string>", File.ReadAllText(Path.Combine(restaurant.Configs, "zanoza_config.xml")));
 
-                var front = restaurant.Front;
-                var order = front.OpenNewOrder();
-                var latte = front.AddItem(order, "Latte");
-                var borscht = front.AddItem(order, "Borscht");
-                Restaurant.Settle();
-                front.ChangeItemWaiter(order, latte, restaurant.Boris);
-                front.ChangeItemWaiter(order, borscht, restaurant.Boris);
-                Restaurant.Settle();
+                var (_, latte, borscht) = restaurant.GiveNewItemsToBoris();
 
                 Assert.Equal("Boris", latte.Waiter.Name);
                 Assert.Equal("Anna", borscht.Waiter.Name);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.InMemory;
 
 namespace Plugin.Tests
@@ -28,6 +29,19 @@ namespace Plugin.Tests
             Front.AddProductGroup("Bar", "Latte");
             Front.AddProductGroup("Kitchen", "Borscht");
             Plugin = new EntryPoint();
+        }
+
+        /// <summary>A new order with a latte and a borscht that the plug-in has seen, both then given to Boris.</summary>
+        public (InMemoryFront.Order order, IOrderProductItem latte, IOrderProductItem borscht) GiveNewItemsToBoris()
+        {
+            var order = Front.OpenNewOrder();
+            var latte = Front.AddItem(order, "Latte");
+            var borscht = Front.AddItem(order, "Borscht");
+            Settle();
+            Front.ChangeItemWaiter(order, latte, Boris);
+            Front.ChangeItemWaiter(order, borscht, Boris);
+            Settle();
+            return (order, latte, borscht);
         }
 
         /// <summary>Waits for the plug-in, which handles an order change a second after it.</summary>

@@ -156,7 +156,7 @@ namespace Resto.Front.Api.InMemory
         public IReadOnlyList<IProductGroup> GetProductGroups() => _groups.ToArray();
 
         public IReadOnlyList<IProduct> GetChildProductsByProductGroup(IProductGroup group) =>
-            _groups.First(g => g == group).Products;
+            ((ProductGroup)group).Products;
 
         public IReadOnlyList<IUser> GetUsers() => _users.ToArray();
 
