@@ -103,7 +103,8 @@ namespace Plugin.App.Wpf.ViewModels
 
                     SelectUser = _currentUser;
                     SelectUserRole = SelectUser.Role.FirstOrDefault();
-                    Users.Move(Users.IndexOf(Users.FirstOrDefault(q => q.Id == _currentUser.Id)),0);
+                    var x = Users.IndexOf(Users.FirstOrDefault(q => q.Id == _currentUser.Id));
+                    if (x != -1) Users.Move(x, 0);
 
                     SelectWaiterCommand = ReactiveCommand.CreateFromObservable<UserDto, Unit>(SelectWaiter).DisposeWith(_disposable);
                     SelectRoleCommand = ReactiveCommand.CreateFromObservable<RoleDto, Unit>(SelectRole).DisposeWith(_disposable);
