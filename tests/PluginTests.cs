@@ -102,10 +102,13 @@ namespace Plugin.Tests
                 front.AddItem(order, "Latte");
                 front.PrintServiceCheque(order);
                 front.PayAndClose(order);
+                front.CurrentUser = null;
+                front.PrintServiceCheque(front.OpenNewOrder());
 
                 var lines = front.LogLines.ToList();
                 foreach (var cheque in new[] { "ServiceChequePrinted", "CashChequePrinting" })
                     Assert.Contains("\"ProductName\": \"Latte\"", lines[lines.IndexOf($"INFO [\"{cheque}\"] print order 1:") + 1]);
+                Assert.Contains("\"OrderWaiter\": null", lines[lines.IndexOf("INFO [\"ServiceChequePrinted\"] print order 2:") + 1]);
             }
         }
 

@@ -19,7 +19,7 @@ namespace Plugin.App.Extensions
             {
                 OrderNumber = order.Number,
                 OrderId = order.Id,
-                OrderWaiter = order.Waiter.Name,
+                OrderWaiter = order.Waiter?.Name,
                 ItemDetails = new List<ItemDetail>(),
                 ItemCompoundDetails = new List<ItemCompoundDetail>()
             };
