@@ -34,12 +34,19 @@ namespace Plugin.Tests
         {
             using (var restaurant = new Restaurant("<CategoryList><string>BAR</string></CategoryList>"))
             {
-                var (_, latte, borscht) = restaurant.GiveNewItemsToBoris();
+                var (order, latte, borscht) = restaurant.GiveNewItemsToBoris();
 
                 Assert.Equal("Anna", latte.Waiter.Name);
                 Assert.Equal("Boris", borscht.Waiter.Name);
                 // The waiter dialog was opened for the latte alone; it can't open here, and ViewService logs that.
                 Assert.Single(restaurant.Front.LogLines, l => l.StartsWith("WARN") && l.Contains("PresentationFramework"));
+
+                // The order's screen shown again: the next change is handled once.
+                restaurant.Front.ShowOrderScreen(order);
+                var seen = restaurant.Front.LogLines.Count;
+                restaurant.Front.AddItem(order, "Latte");
+                Restaurant.Settle();
+                Assert.Single(restaurant.Front.LogLines.Skip(seen), l => l.Contains("после внесения изменений"));
             }
         }
 

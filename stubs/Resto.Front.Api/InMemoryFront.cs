@@ -76,9 +76,11 @@ namespace Resto.Front.Api.InMemory
             Order order;
             lock (_orders)
                 _orders.Add(order = new Order(_orders.Count + 1, CurrentUser));
-            ShowScreen(new OrderEditScreen(order));
+            ShowOrderScreen(order);
             return order;
         }
+
+        public void ShowOrderScreen(Order order) => ShowScreen(new OrderEditScreen(order));
 
         public void LeaveOrderScreen() => ShowScreen(new Screen());
 

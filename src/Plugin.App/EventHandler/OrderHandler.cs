@@ -141,6 +141,7 @@ namespace Plugin.App.EventHandler
                 if (screen is IOrderEditScreen orderScreen)
                 {
                     // Подписка на изменения заказа
+                    _orderChangeSubscribe?.Dispose();
                     _orderChangeSubscribe = _notificationService
                     .OrderChanged
                     .Where(q => q.EventType == EntityEventType.Update && q.Entity.Id == orderScreen.Order.Id)
