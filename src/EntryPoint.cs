@@ -40,7 +40,7 @@ namespace Plugin
 
 #endregion
                                     .Build(Autofac.Builder.ContainerBuildOptions.None),
-                                new Action<Autofac.IContainer>(Plugin.Sdk.Wpf.PluginContext.SetContainer)))),
+                                Plugin.Sdk.Wpf.PluginContext.SetContainer))),
                     _frontPlugin, _subscription);
             }
             catch (Exception e)

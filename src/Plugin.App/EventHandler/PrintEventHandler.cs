@@ -6,7 +6,6 @@ using Plugin.Sdk.Extensions;
 using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Services;
 using Resto.Front.Api;
-using Resto.Front.Api.Data.Cheques;
 using Serilog;
 using System;
 using System.Reactive.Disposables;
@@ -53,7 +52,7 @@ namespace Plugin.App.EventHandler
                     _logger?.Information("[{Event}] print order {Number}:", nameof(notificationService.CashChequePrinting), order.Number);
                     _logger?.Information(_operationService.GetOrderDetail(args).ToJson(Formatting.Indented));
 
-                    return (CashCheque)null;
+                    return null;
                 });
             }
         }

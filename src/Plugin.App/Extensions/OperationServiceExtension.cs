@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Plugin.App.Models;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Assortment;
-using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Security;
 
@@ -31,10 +30,10 @@ namespace Plugin.App.Extensions
                 {
                     orderDetail.ItemDetails.Add(new ItemDetail
                     {
-                        ProductId = ((IEntity)orderProductItem.Product).Id,
+                        ProductId = orderProductItem.Product.Id,
                         ProductName = orderProductItem.Product.Name,
                         Amount = orderProductItem.Amount,
-                        ProductWaiterId = ((IEntity)orderProductItem.Waiter).Id,
+                        ProductWaiterId = orderProductItem.Waiter.Id,
                         ProductWaiterName = orderProductItem.Waiter.Name,
                         ProductComment = orderProductItem.Comment?.Comment
                     });
