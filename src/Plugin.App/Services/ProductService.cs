@@ -72,7 +72,7 @@ namespace Plugin.App.Services
             {
                 if (_products.Count==0)
                     return true;
-                return _products.Items.Any(id => id.Id.Equals(productId));
+                return _products.Items.Any(product => product.Id.Equals(productId));
             }
             catch (Exception ex)
             {

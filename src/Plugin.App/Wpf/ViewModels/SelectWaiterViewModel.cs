@@ -103,8 +103,8 @@ namespace Plugin.App.Wpf.ViewModels
 
                     SelectUser = _currentUser;
                     SelectUserRole = SelectUser.Role.FirstOrDefault();
-                    var x = Users.IndexOf(Users.FirstOrDefault(q => q.Id == _currentUser.Id));
-                    if (x != -1) Users.Move(x, 0);
+                    var currentUserIndex = Users.IndexOf(Users.FirstOrDefault(q => q.Id == _currentUser.Id));
+                    if (currentUserIndex != -1) Users.Move(currentUserIndex, 0);
 
                     SelectWaiterCommand = ReactiveCommand.CreateFromObservable<UserDto, Unit>(SelectWaiter).DisposeWith(_disposable);
                     SelectRoleCommand = ReactiveCommand.CreateFromObservable<RoleDto, Unit>(SelectRole).DisposeWith(_disposable);
@@ -166,8 +166,8 @@ namespace Plugin.App.Wpf.ViewModels
                     .Select(u=>new UserDto(){ Name = u.Name, Id = u.Id, Role = u.Role, IsSelected =  u.Id == SelectUser.Id})
                     .OrderBy(q => q.Name));
 
-                var x = Users.IndexOf(Users.FirstOrDefault(q => q.Id == _currentUser.Id));
-                if (x!=-1) Users.Move(x, 0);
+                var currentUserIndex = Users.IndexOf(Users.FirstOrDefault(q => q.Id == _currentUser.Id));
+                if (currentUserIndex!=-1) Users.Move(currentUserIndex, 0);
             });
 
         }
